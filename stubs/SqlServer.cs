@@ -11,7 +11,7 @@ public class SqlServerCommand : SqliteCommand
 {
     private static readonly Regex TSql = new Regex(@"N?(?<text>'(?:[^']|'')*')|\bdbo\.|OPEN SYMMETRIC KEY (?<key>\w+)[^;]*;"
         + @"|CREATE (MASTER KEY|CERTIFICATE|SYMMETRIC KEY)[^;]*|\b(?<function>convert|DATEDIFF)\((?<name>\w+),\s*|(?<identity>\bint IDENTITY\(1,1\))|\)\s*SELECT SCOPE_IDENTITY\(\)", RegexOptions.IgnoreCase);
-    private static readonly Regex Procedure = new Regex(@"^\s*CREATE PROCEDURE (?:dbo\.)?(\w+)(?:\s+(@\w+)[^@]*?)*\s+AS\b(.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    private static readonly Regex Procedure = new Regex(@"^\s*CREATE PROCEDURE (?:dbo\.)?(\w+)(?:\s+(@\w+)[^@]*?)*?\s+AS\b(.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
     private Aes key;
 
     public override CommandType CommandType { get; set; } = CommandType.Text;

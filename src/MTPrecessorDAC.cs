@@ -107,11 +107,11 @@ namespace MTProcessor2.Data
                                         SqlEscape(param.CampaignID) + "',EncryptByKey(Key_GUID('PasswordFieldSymmetricKey'),'" +
                                         SqlEscape(param.Msisdn) + "'),'" +
                                         SqlEscape(param.Keyword) + "',N'" +
-                                        param.Text.Replace("'", "''") + "','" +
+                                        SqlEscape(param.Text) + "','" +
                                         SqlEscape(param.Priority) + "','" +
                                         SqlEscape(param.Type) + "',N'" +
-                                        SqlEscape(param.UserID) + "','" +
-                                        SqlEscape(param.Password) + "','" +
+                                        SqlEscape(param.UserID) + "',EncryptByKey(Key_GUID('PasswordFieldSymmetricKey'),'" +
+                                        SqlEscape(param.Password) + "'),'" +
                                         SqlEscape(param.Status) + "','" +
                                         "0" + "','" +
                                         SqlEscape(param.ADHocUser) + "','" +

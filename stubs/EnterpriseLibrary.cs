@@ -36,7 +36,7 @@ public class Database(string connectionString)
         return Execute(command, command.ExecuteNonQuery);
     }
 
-    /// <summary>Every result, in tables "Table", "Table1" and so on.</summary>
+    /// <summary>Every result set, one table each.</summary>
     public DataSet ExecuteDataSet(DbCommand command)
     {
         DataSet dataSet = new DataSet();

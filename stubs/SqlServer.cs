@@ -37,7 +37,6 @@ public class SqlServerCommand : SqliteCommand
             Parameters.AddWithValue("@definition", CommandText);
             CommandText = "CREATE TABLE IF NOT EXISTS procedures (name PRIMARY KEY, definition); INSERT INTO procedures VALUES (@name, @definition)";
         }
-        key = null;
         CommandText = TSql.Replace(CommandText, Translate);
         Connection.CreateFunction("Key_GUID", (string name) => MD5.HashData(Encoding.UTF8.GetBytes(name)));
         Connection.CreateFunction("EncryptByKey", (byte[] guid, string text) => key != null && guid.SequenceEqual(key.Key) ? Encrypt(text) : null);

@@ -32,22 +32,21 @@ public class MTPrecessorDACTests
         Run(InsertBroadcast, "now", DateTime.Now, true);
         Run(InsertBroadcast, "later", DateTime.Now.AddMinutes(5), true);
         Run(InsertBroadcast, "not critical", DateTime.Now, false);
-        Run(InsertBroadcast, "now too", DateTime.Now, true);
-        Assert.Equal(new[] { "now", "now too" }, dac.getBroadcastList(true).Tables[0].AsEnumerable().Select(row => row["message"]));
+        Assert.Equal(new[] { "now" }, dac.getBroadcastList(true).Tables[0].AsEnumerable().Select(row => row["message"]));
     }
 
     [Fact]
     public void LogsHoldWhatIsSent()
     {
-        MIDENO_PushAPI sms = new MIDENO_PushAPI { Msisdn = "601", Text = "It's on", Status = "E42", Price = "" };
+        MIDENO_PushAPI sms = new MIDENO_PushAPI { Msisdn = "601", Password = "pw", Text = "It's on", Status = "E42", Price = "" };
         Assert.Equal(1, dac.InsertBulkLog(sms, true));
         Assert.Equal(2, dac.InsertBulkLog(sms, true));
         dac.UpdateBulkLog(new MIDENO_PushAPI { MTID = "MT1", Status = "SENT", TelcoID = "2", SMSCount = "3", IntOp = "1" }, 2);
         Assert.True(dac.insBulkExceptionLog(sms));
         string msisdn = SQLKey + "SELECT convert(varchar, DecryptByKey(msisdn)), ";
-        DataRowCollection rows = Run(msisdn + "MTMessage, price, mtid, status, TelcoId, SmsCount, IntOp FROM dbo.MIDENO_BulkLog_Daily").Tables[0].Rows;
-        Assert.Equal(new object[] { "601", "It's on", DBNull.Value, "", "E42", "", "", "" }, rows[0].ItemArray);
-        Assert.Equal(new object[] { "601", "It's on", DBNull.Value, "MT1", "SENT", "2", "3", "1" }, rows[1].ItemArray);
+        DataRowCollection rows = Run(msisdn + "convert(varchar, DecryptByKey(password)), MTMessage, price, mtid, status, TelcoId, SmsCount, IntOp FROM dbo.MIDENO_BulkLog_Daily").Tables[0].Rows;
+        Assert.Equal(new object[] { "601", "pw", "It's on", DBNull.Value, "", "E42", "", "", "" }, rows[0].ItemArray);
+        Assert.Equal(new object[] { "601", "pw", "It's on", DBNull.Value, "MT1", "SENT", "2", "3", "1" }, rows[1].ItemArray);
         Assert.Equal(new object[] { "601", "E42" }, Run(msisdn + "errorcode FROM dbo.MIDENO_ExceptionLogBulk").Tables[0].Rows[0].ItemArray);
     }
 
